@@ -248,7 +248,8 @@ where
                 nsize = (int)colsize;
 
             string coltype = col["DATA_TYPE"] as string;
-            bool nullable = "YES".Equals(col["IS_NULLABLE"] as string, StringComparison.CurrentCultureIgnoreCase);
+            // INFORMATION_SCHEMA.PARAMETERS has no IS_NULLABLE, so a parameter shows no nullability.
+            bool nullable = !withMode && "YES".Equals(col["IS_NULLABLE"] as string, StringComparison.CurrentCultureIgnoreCase);
             if (nsize == 0)
                 s += coltype;
             else
@@ -259,7 +260,7 @@ where
 
             if (nullable)
                 s += " null";
-            else
+            else if (!withMode)
                 s += " not null";
 
             if (withMode)
