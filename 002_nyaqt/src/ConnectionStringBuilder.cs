@@ -34,7 +34,7 @@ namespace nyaqt
         string Canonical(string keyword)
         {
             string canonical;
-            return _keywordMap.TryGetValue(keyword.Trim(), out canonical) ? canonical : keyword;
+            return _keywordMap.TryGetValue(keyword, out canonical) ? canonical : keyword;
         }
 
         public override object this[string keyword]
