@@ -17,7 +17,7 @@ namespace nyaqt
             Factory = factory;
             ConnectionStringBuilder = builder;
             Password = builder.Password;
-            ConnectionString = builder.ConnectionString;
+            builder.Password = null;
         }
 
         public DbProviderFactory Factory { get; }

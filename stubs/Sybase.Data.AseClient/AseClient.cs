@@ -59,6 +59,11 @@ namespace Sybase.Data.AseClient
         /// <summary>
         /// Runs one call on SqlClient and turns its server errors into an AseException.
         /// </summary>
+        internal static void Run(Action call)
+        {
+            Run(() => { call(); return 0; });
+        }
+
         internal static T Run<T>(Func<T> call)
         {
             try
@@ -116,12 +121,12 @@ namespace Sybase.Data.AseClient
 
         public override void ChangeDatabase(string databaseName)
         {
-            AseException.Run(() => { SqlConnection.ChangeDatabase(databaseName); return 0; });
+            AseException.Run(() => SqlConnection.ChangeDatabase(databaseName));
         }
 
         public override void Open()
         {
-            AseException.Run(() => { SqlConnection.Open(); return 0; });
+            AseException.Run(SqlConnection.Open);
         }
 
         public override void Close()
@@ -242,7 +247,7 @@ namespace Sybase.Data.AseClient
 
         public override bool Read() { return AseException.Run(_reader.Read); }
         public override bool NextResult() { return AseException.Run(_reader.NextResult); }
-        public override void Close() { AseException.Run(() => { _reader.Close(); return 0; }); }
+        public override void Close() { AseException.Run(_reader.Close); }
         public override object this[int ordinal] { get { return _reader[ordinal]; } }
         public override object this[string name] { get { return _reader[name]; } }
         public override int Depth { get { return _reader.Depth; } }

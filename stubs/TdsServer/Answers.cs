@@ -175,19 +175,25 @@ namespace TdsServer
                 ColumnId((string)k.Attribute("refSchema"), (string)k.Attribute("refTable"), (string)k.Attribute("refColumn")) }).ToList();
         }
 
+        /// <summary>
+        /// Whether the foreign-key row's column i holds the name that the query quotes in group.
+        /// </summary>
+        static bool On(Match m, object[] row, int i, string group)
+        {
+            return Same((string)row[i], Unquote(m.Groups[group].Value));
+        }
+
         static bool Relations(Session s, Match m, int line)
         {
-            Func<object[], int, string, bool> on = (row, i, group) => Same((string)row[i], Unquote(m.Groups[group].Value));
-            var rows = s.ForeignKeyRows(m).Where(r => on(r, 6, "pkschema") && on(r, 7, "pktable") || on(r, 1, "fkschema") && on(r, 2, "fktable"))
+            var rows = s.ForeignKeyRows(m).Where(r => On(m, r, 6, "pkschema") && On(m, r, 7, "pktable") || On(m, r, 1, "fkschema") && On(m, r, 2, "fktable"))
                 .Select(r => new object[] { r[0], r[1], r[2], r[6], r[7] });
             return s.Rows(new[] { "db_name", "fk_schema", "fk_table", "pk_schema", "pk_table" }, rows.GroupBy(r => string.Join("\n", r)).Select(g => g.First()));
         }
 
         static bool RelationColumns(Session s, Match m, int line)
         {
-            Func<object[], int, string, bool> on = (row, i, group) => Same((string)row[i], Unquote(m.Groups[group].Value));
             return s.Rows(ForeignKeyColumnNames,
-                s.ForeignKeyRows(m).Where(r => on(r, 1, "fkschema") && on(r, 2, "fktable") && on(r, 6, "pkschema") && on(r, 7, "pktable")).OrderBy(r => (int?)r[9]));
+                s.ForeignKeyRows(m).Where(r => On(m, r, 1, "fkschema") && On(m, r, 2, "fktable") && On(m, r, 6, "pkschema") && On(m, r, 7, "pktable")).OrderBy(r => (int?)r[9]));
         }
 
         /// <summary>
