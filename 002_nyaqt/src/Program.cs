@@ -35,12 +35,20 @@ namespace nyaqt
             }
             var info = CreateInfo(args[0], args.Length > 1 ? args[1] : "");
             var recent = args.Skip(2).Select(s => Builder(info.ConnectionProperties, s)).ToList();
-            using (var dialog = new ConnectionDialog(CreateEditor(args[0]), info, recent))
+            try
             {
-                if (dialog.ShowDialog() != DialogResult.OK)
-                    return 1;
+                using (var dialog = new ConnectionDialog(CreateEditor(args[0]), info, recent))
+                {
+                    if (dialog.ShowDialog() != DialogResult.OK)
+                        return 1;
+                }
+                Connect(info, Console.Out);
             }
-            Connect(info, Console.Out);
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(ex.Message);
+                return 1;
+            }
             PrintTree(info.ConnectionProperties, Console.Out);
             RunBatches(info.ConnectionProperties, Console.In, Console.Out);
             return 0;
