@@ -242,7 +242,7 @@ namespace nyaqt
                     relation.IsOutGoing = outgoing;
                     relation.TableType = "RELATION";
                     relation.DisplayName = lastRelName;
-                    if (relation.TableNamespace != "dbo") relation.DisplayName += $"({relation.TableNamespace})";
+                    if (relation.RelatedTableNamespace != "dbo") relation.DisplayName += $"({relation.RelatedTableNamespace})";
                     list.Add(relation);
                 }
             }

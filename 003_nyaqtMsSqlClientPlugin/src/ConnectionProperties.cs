@@ -197,9 +197,7 @@ where
                     i.DisplayName = string.Format("{0}.{1}", i.TableNamespace, i.TableName);
                     // in general this is all the same but derived DBs may need different links to columns
                     i.ClipboardText1 = i.TableName;
-                    // Schema and table are bracketed without doubling ']', so a name containing
-                    // that character yields an invalid identifier.
-                    i.ClipboardText2 = string.Format("[{0}].[{1}]", i.TableNamespace, i.TableName);
+                    i.ClipboardText2 = string.Format("{0}.{1}", QuoteIdentifier(i.TableNamespace), QuoteIdentifier(i.TableName));
                     ret.Add(i);
                 }
                 dr.Close();
@@ -373,9 +371,7 @@ where
                     i.RelatedTableNamespace = dr[rtschem_] as string;
                     i.IsOutGoing = i_;
                     i.TableType = "RELATION";
-                    // The display combines this table's schema with the related table's name, even
-                    // when the related table is in a different schema.
-                    i.DisplayName = string.Concat(i.TableNamespace, ".", dr[rtcol_]);
+                    i.DisplayName = string.Concat(i.RelatedTableNamespace, ".", dr[rtcol_]);
                     ret.Add(i);
                 }
                 dr.Close();
@@ -401,7 +397,7 @@ select
 	referenced_column_id pk_column_id
 from sys.foreign_key_columns k
 join sys.columns pc on k.parent_object_id = pc.object_id and k.parent_column_id = pc.column_id
-join sys.columns rc on k.parent_object_id = rc.object_id and k.parent_column_id = rc.column_id
+join sys.columns rc on k.referenced_object_id = rc.object_id and k.referenced_column_id = rc.column_id
 ) x WHERE fk_schema = '" + EscapeLiteral(tableNamespace) + "' and fk_table = '" + EscapeLiteral(table) + "' and pk_schema = '" + EscapeLiteral(relatedTableNamespace) + "' and pk_table = '" + EscapeLiteral(relatedTable) + "' order by pk_column_id";
             cmd.Connection = _cn;
             using (System.Data.IDataReader dr = cmd.ExecuteReader())
@@ -572,7 +568,7 @@ join sys.columns rc on k.parent_object_id = rc.object_id and k.parent_column_id 
                     ret += "Line:" + (lineoffset + n) + " Number:" + serr.Number + " State:" + serr.State;
 
                     if (!string.IsNullOrEmpty(serr.Procedure))
-                        ret += "Procedure: " + serr.Procedure;
+                        ret += " Procedure: " + serr.Procedure;
                     ret += " ; " + serr.Message;
                 }
             }

@@ -135,8 +135,10 @@ namespace nyaqt.Plugins
                 }
 
                 // If this changes the value, CheckedChanged fires and writes Integrated Security
-                // into the builder and the connection info.
-                windowsAuthCheckbox.Checked = recentWindowsAuth;
+                // into the builder and the connection info, so the recent mode is taken only by a
+                // connection that has neither a login nor an auth mode of its own.
+                if (string.IsNullOrEmpty(_connectionStringBuilder.Login) && _connectionStringBuilder["Integrated Security"] == null)
+                    windowsAuthCheckbox.Checked = recentWindowsAuth;
 
                 DatabaseBox.Items.Clear();
                 foreach (var item in recentDatabases)
@@ -169,6 +171,7 @@ namespace nyaqt.Plugins
 
         void Pwd_Validated(object sender, EventArgs e)
         {
+            _connectionStringBuilder.Password = PwdBox.Text;
             _connectionInfo.Password = PwdBox.Text;
         }
 

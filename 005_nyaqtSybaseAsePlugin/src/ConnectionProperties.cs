@@ -92,7 +92,7 @@ namespace nyaqt.SybaseAsePlugin
                 foreach (AseError e in ex.Errors)
                 {
                     // Only error 10351 is shown as an "ERROR" row; any other AseException is
-                    // swallowed and an empty list returned.
+                    // thrown on.
                     if (e.MessageNumber == 10351)
                     {
                         var t = new DatabaseEntityInfo();
@@ -104,6 +104,7 @@ namespace nyaqt.SybaseAsePlugin
                         return tmp;
                     }
                 }
+                throw;
             }
             return tmp;
         }
@@ -128,6 +129,7 @@ namespace nyaqt.SybaseAsePlugin
                         return tmp;
                     }
                 }
+                throw;
             }
             return tmp;
         }
@@ -153,6 +155,7 @@ namespace nyaqt.SybaseAsePlugin
                         return tmp;
                     }
                 }
+                throw;
             }
             return tmp;
         }
@@ -177,9 +180,10 @@ namespace nyaqt.SybaseAsePlugin
                         t.DisplayName = ex.Message;
                         t.TableType = "ERROR";
                         list.Add(t);
-                        break;
+                        return;
                     }
                 }
+                throw;
             }
         }
 
@@ -200,9 +204,10 @@ namespace nyaqt.SybaseAsePlugin
                         t.DisplayName = ex.Message;
                         t.TableType = "ERROR";
                         tmp.Add(t);
-                        break;
+                        return tmp;
                     }
                 }
+                throw;
             }
             return tmp;
         }
@@ -225,9 +230,10 @@ namespace nyaqt.SybaseAsePlugin
                         t.DisplayName = ex.Message;
                         t.TableType = "ERROR";
                         tmp.Add(t);
-                        break;
+                        return tmp;
                     }
                 }
+                throw;
             }
             return tmp;
         }
@@ -250,10 +256,8 @@ namespace nyaqt.SybaseAsePlugin
                         s += "\r\n";
                     int l = e.LineNum;
                     s += "Line:" + (lineoffset + l) + " Number:" + e.MessageNumber + " State:" + e.State;
-                    // No space is put before "Procedure:", so it runs straight on from the state
-                    // value.
                     if (!string.IsNullOrEmpty(e.ProcName))
-                        s += "Procedure: " + e.ProcName;
+                        s += " Procedure: " + e.ProcName;
                     s += " ; " + e.Message;
                 }
             }

@@ -162,8 +162,8 @@ namespace TdsServer
 
         /// <summary>
         /// The rows of the plug-in's subquery over sys.foreign_key_columns, one a key column. Where
-        /// it joins rc on the parent (foreign-key) side, as the plug-in's text does, pk_column
-        /// names the foreign-key column, as a server would answer it.
+        /// it joins rc on the parent (foreign-key) side, as the relations query's text does,
+        /// pk_column names the foreign-key column, as a server would answer it.
         /// </summary>
         IEnumerable<object[]> ForeignKeyRows(Match m)
         {

@@ -48,7 +48,7 @@ namespace nyaqt.Tests
             Assert.Empty(properties.GetDatabaseTableRelations("Shop", "dbo", "sysusers"));
 
             var relationColumn = properties.GetDatabaseTableRelationColumns("Shop", "sales", "Orders", "dbo", "Customer").Single();
-            Assert.Equal(new[] { "CustomerId = CustomerId", "Orders", "Customer" }, new[] { relationColumn.DisplayName, relationColumn.TableName, relationColumn.RelatedTable });
+            Assert.Equal(new[] { "BuyerId = CustomerId", "Orders", "Customer" }, new[] { relationColumn.DisplayName, relationColumn.TableName, relationColumn.RelatedTable });
 
             Assert.Equal(msSql ? "dbo.OrdersOfCustomer" : "OrdersOfCustomer", Names(properties.GetDatabaseStoredProcedures("Shop")).Single());
             Assert.Equal(msSql ? new[] { "@CustomerId : IN int", "@Since : IN datetime" } : new[] { "@CustomerId : IN int not null", "@Since : IN datetime null" },
@@ -65,8 +65,8 @@ namespace nyaqt.Tests
                 Assert.Equal("ERROR", row.TableType);
                 Assert.StartsWith("Server user id 2 is not a valid user in database 'payroll'", row.DisplayName);
             }
-            // Any other server error is swallowed into an empty list.
-            Assert.Empty(properties.GetDatabaseTables("nosuchdb"));
+            // Any other server error is thrown on.
+            Assert.ThrowsAny<Exception>(() => properties.GetDatabaseTables("nosuchdb"));
         }
 
         [Theory]

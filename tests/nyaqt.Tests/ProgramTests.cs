@@ -74,11 +74,14 @@ namespace nyaqt.Tests
         public void EditorOffersRecentConnectionsAndFillsTheKnownPassword()
         {
             var info = Program.CreateInfo("MsSqlClient", "Data Source=srvA;Initial Catalog=db1;User ID=ann");
-            using (var dialog = Show("MsSqlClient", info, "Data Source=srvA;Initial Catalog=db1;User ID=ann;Password=pa", "server=srvB;database=db2;uid=bob;pwd=pb", "Data Source=srvB"))
+            using (var dialog = Show("MsSqlClient", info, "Data Source=srvA;Initial Catalog=db1;User ID=ann;Password=pa", "server=srvB;database=db2;uid=bob;pwd=pb", "Data Source=srvB;Integrated Security=True"))
             {
                 Assert.Equal(new[] { "srvA", "srvB", "<find servers>" }, Items(dialog, "ServerBox2"));
                 Assert.Equal(new[] { "ann", "bob" }, Items(dialog, "LoginBox"));
                 Assert.Equal(new[] { "db1", "db2", "<connect>" }, Items(dialog, "DatabaseBox"));
+                // A recent Windows login leaves this SQL login as it is.
+                Assert.False(Find<CheckBox>(dialog, "windowsAuthCheckbox").Checked);
+                Assert.Null(info.ConnectionStringBuilder["Integrated Security"]);
 
                 Type(dialog, "ServerBox2", "srvB");
                 Type(dialog, "DatabaseBox", "db2");
@@ -86,6 +89,11 @@ namespace nyaqt.Tests
                 Type(dialog, "LoginBox", "bob", pressOk: true);
                 Assert.Equal("pb", info.Password);
                 Assert.Equal(new[] { "srvB", "bob", "db2" }, new[] { info.ConnectionStringBuilder.Server, info.ConnectionStringBuilder.Login, info.ConnectionStringBuilder.Database });
+
+                // A typed password outlives a change of database.
+                Type(dialog, "PwdBox", "typed");
+                Type(dialog, "DatabaseBox", "db3");
+                Assert.Equal("typed", info.Password);
             }
         }
 
@@ -153,8 +161,8 @@ namespace nyaqt.Tests
           Name : varchar(50) not null
           Email : varchar(80) null
         Relations
-          dbo.Orders
-            CustomerId = CustomerId
+          sales.Orders
+            BuyerId = CustomerId
       dbo.sysusers
         Columns
           uid : int not null
@@ -162,11 +170,11 @@ namespace nyaqt.Tests
       sales.Orders
         Columns
           OrderId : int not null
-          CustomerId : int not null
+          BuyerId : int not null
           OrderDate : datetime not null
         Relations
-          sales.Customer
-            CustomerId = CustomerId
+          dbo.Customer
+            BuyerId = CustomerId
     Views
       dbo.CustomerOrders
         Columns
@@ -203,16 +211,16 @@ namespace nyaqt.Tests
           Name : varchar(50) not null
           Email : varchar(80) null
         Relations
-          Orders
-            CustomerId = CustomerId
+          Orders(sales)
+            BuyerId = CustomerId
       Orders(sales)
         Columns
           OrderId : int not null
-          CustomerId : int not null
+          BuyerId : int not null
           OrderDate : datetime not null
         Relations
-          Customer(sales)
-            CustomerId = CustomerId
+          Customer
+            BuyerId = CustomerId
     Views
       CustomerOrders
         Columns
