@@ -15,7 +15,7 @@ namespace TdsServer
 
         const string Literal = @"'(?:[^']|'')*'";
         const string Value = Literal + @"|""(?:[^""]|"""")*""";
-        const string ForeignKeyColumns = @"\(\s*(?<fk>select\s.*?from\s+sys\.foreign_key_columns\s.*?)\)\s*x\s+where\s+";
+        const string ForeignKeyColumns = @"\(\s*(?:select\s.*?from\s+sys\.foreign_key_columns\s.*?)\)\s*x\s+where\s+";
 
         /// <summary>
         /// The result columns that carry numbers (INTN); every other one is NVARCHAR.
@@ -161,16 +161,13 @@ namespace TdsServer
         static readonly string[] ForeignKeyColumnNames = { "db_name", "fk_schema", "fk_table", "fk_column", "fk_constraint_name", "pk_column", "pk_schema", "pk_table", "fk_column_id", "pk_column_id" };
 
         /// <summary>
-        /// The rows of the plug-in's subquery over sys.foreign_key_columns, one a key column. Where
-        /// it joins rc on the parent (foreign-key) side, as the relations query's text does,
-        /// pk_column names the foreign-key column, as a server would answer it.
+        /// The rows of the plug-in's subquery over sys.foreign_key_columns, one a key column.
         /// </summary>
-        IEnumerable<object[]> ForeignKeyRows(Match m)
+        IEnumerable<object[]> ForeignKeyRows()
         {
-            bool rcOnParent = Regex.IsMatch(m.Groups["fk"].Value, @"k\.parent_object_id\s*=\s*rc\.object_id", RegexOptions.IgnoreCase);
             return _database.Elements("foreignKey").Select(k => new object[] {
                 DatabaseName, Schema(k), (string)k.Attribute("table"), (string)k.Attribute("column"), Name(k),
-                (string)k.Attribute(rcOnParent ? "column" : "refColumn"), (string)k.Attribute("refSchema"), (string)k.Attribute("refTable"),
+                (string)k.Attribute("refColumn"), (string)k.Attribute("refSchema"), (string)k.Attribute("refTable"),
                 ColumnId(Schema(k), (string)k.Attribute("table"), (string)k.Attribute("column")),
                 ColumnId((string)k.Attribute("refSchema"), (string)k.Attribute("refTable"), (string)k.Attribute("refColumn")) }).ToList();
         }
@@ -185,7 +182,7 @@ namespace TdsServer
 
         static bool Relations(Session s, Match m, int line)
         {
-            var rows = s.ForeignKeyRows(m).Where(r => On(m, r, 6, "pkschema") && On(m, r, 7, "pktable") || On(m, r, 1, "fkschema") && On(m, r, 2, "fktable"))
+            var rows = s.ForeignKeyRows().Where(r => On(m, r, 6, "pkschema") && On(m, r, 7, "pktable") || On(m, r, 1, "fkschema") && On(m, r, 2, "fktable"))
                 .Select(r => new object[] { r[0], r[1], r[2], r[6], r[7] });
             return s.Rows(new[] { "db_name", "fk_schema", "fk_table", "pk_schema", "pk_table" }, rows.GroupBy(r => string.Join("\n", r)).Select(g => g.First()));
         }
@@ -193,7 +190,7 @@ namespace TdsServer
         static bool RelationColumns(Session s, Match m, int line)
         {
             return s.Rows(ForeignKeyColumnNames,
-                s.ForeignKeyRows(m).Where(r => On(m, r, 1, "fkschema") && On(m, r, 2, "fktable") && On(m, r, 6, "pkschema") && On(m, r, 7, "pktable")).OrderBy(r => (int?)r[9]));
+                s.ForeignKeyRows().Where(r => On(m, r, 1, "fkschema") && On(m, r, 2, "fktable") && On(m, r, 6, "pkschema") && On(m, r, 7, "pktable")).OrderBy(r => (int?)r[9]));
         }
 
         /// <summary>
