@@ -37,10 +37,10 @@ namespace nyaqt
             var dr = cmd.ExecuteReader();
             while (dr.Read())
             {
-                var dbname = new DatabaseEntityInfo();
-                dbname.DatabaseName = dr["database_name"] as string;
-                dbname.DisplayName = dbname.DatabaseName;
-                list.Add(dbname);
+                var database = new DatabaseEntityInfo();
+                database.DatabaseName = dr["database_name"] as string;
+                database.DisplayName = database.DatabaseName;
+                list.Add(database);
             }
             dr.Close();
             list.Sort();

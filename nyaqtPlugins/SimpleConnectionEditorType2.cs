@@ -261,7 +261,7 @@ namespace nyaqt.Plugins
         void SelectAliasFromServer()
         {
             string address = ServerBox.Text;
-            IConnectionProperties dace = this._connectionInfo.ConnectionProperties;
+            IConnectionProperties properties = this._connectionInfo.ConnectionProperties;
 
             // Cleared first so an address with no matching alias leaves the alias empty. If
             // several aliases match, the last one wins.
@@ -270,7 +270,7 @@ namespace nyaqt.Plugins
 
             foreach (ServerInfo item in AliasBox.Items)
             {
-                if (dace.ServerAddressEqual(item.ServerAddress, address))
+                if (properties.ServerAddressEqual(item.ServerAddress, address))
 				{                    
                     AliasBox.SelectedItem = item;
                 }
@@ -279,8 +279,8 @@ namespace nyaqt.Plugins
 
         private void AliasBox_SelectionChangeCommitted(object sender, EventArgs e)
         {
-            ServerInfo dsel = AliasBox.SelectedItem as ServerInfo;
-            ServerBox.Text = dsel.ServerAddress;
+            ServerInfo selected = AliasBox.SelectedItem as ServerInfo;
+            ServerBox.Text = selected.ServerAddress;
             RetrieveServerBox();
         }
 

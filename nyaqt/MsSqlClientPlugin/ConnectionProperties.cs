@@ -336,42 +336,42 @@ where
                 DatabaseEntityInfo i;
                 while (dr.Read())
                 {
-                    bool i_;
-                    string tcol_, tschem_, rtcol_, rtschem_, datrecordcol_;
+                    bool outgoing;
+                    string tableColumn, schemaColumn, relatedTableColumn, relatedSchemaColumn, databaseColumn;
                     // Ordinal string comparison. If the arguments differ in case from the stored
                     // names, the row is treated as outgoing. A self-referencing key matches here
                     // and is reported as incoming.
                     if (dr["pk_table"] as string == table && dr["pk_schema"] as string == tableNamespace) // if its the pk table then its relationship is incoming (from a out point of view) and we're reversing all the rel,fk
                     {
-                        i_ = false;
+                        outgoing = false;
                         // Reversing the column names keeps TableName on the queried table in both
                         // directions, and RelatedTable always holds the other end.
-                        tcol_ = "pk_table";
-                        tschem_ = "pk_schema";
-                        rtcol_ = "fk_table";
-                        rtschem_ = "fk_schema";
-                        datrecordcol_ = "db_name";
+                        tableColumn = "pk_table";
+                        schemaColumn = "pk_schema";
+                        relatedTableColumn = "fk_table";
+                        relatedSchemaColumn = "fk_schema";
+                        databaseColumn = "db_name";
                     }
                     else // fk is out point so just report this normally
                     {
-                        i_ = true;
-                        tcol_ = "fk_table";
-                        tschem_ = "fk_schema";
-                        rtcol_ = "pk_table";
-                        rtschem_ = "pk_schema";
-                        datrecordcol_ = "db_name";
+                        outgoing = true;
+                        tableColumn = "fk_table";
+                        schemaColumn = "fk_schema";
+                        relatedTableColumn = "pk_table";
+                        relatedSchemaColumn = "pk_schema";
+                        databaseColumn = "db_name";
                     }
 
                     // this little dance is required because of the above incoming link reversals
                     i = new DatabaseEntityInfo();
-                    i.DatabaseName = dr[datrecordcol_] as string;
-                    i.TableNamespace = dr[tschem_] as string;
-                    i.TableName = dr[tcol_] as string;
-                    i.RelatedTable = dr[rtcol_] as string;
-                    i.RelatedTableNamespace = dr[rtschem_] as string;
-                    i.IsOutGoing = i_;
+                    i.DatabaseName = dr[databaseColumn] as string;
+                    i.TableNamespace = dr[schemaColumn] as string;
+                    i.TableName = dr[tableColumn] as string;
+                    i.RelatedTable = dr[relatedTableColumn] as string;
+                    i.RelatedTableNamespace = dr[relatedSchemaColumn] as string;
+                    i.IsOutGoing = outgoing;
                     i.TableType = "RELATION";
-                    i.DisplayName = string.Concat(i.RelatedTableNamespace, ".", dr[rtcol_]);
+                    i.DisplayName = string.Concat(i.RelatedTableNamespace, ".", dr[relatedTableColumn]);
                     ret.Add(i);
                 }
                 dr.Close();

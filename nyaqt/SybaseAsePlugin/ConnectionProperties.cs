@@ -29,12 +29,12 @@ namespace nyaqt.SybaseAsePlugin
                 // Unhook from the old connection before replacing it, or it would keep raising
                 // messages into this object and be logged twice if set again.
                 if (AseConnection != null)
-                    AseConnection.InfoMessage -= new AseInfoMessageEventHandler(Connnection_InfoMessage);
+                    AseConnection.InfoMessage -= new AseInfoMessageEventHandler(Connection_InfoMessage);
                 _cn = value as AseConnection;
                 // A non-Ase connection leaves AseConnection null here, so
                 // AseConnection.InfoMessage would throw even though value is not null.
                 if (value != null)
-                    AseConnection.InfoMessage += new AseInfoMessageEventHandler(Connnection_InfoMessage);
+                    AseConnection.InfoMessage += new AseInfoMessageEventHandler(Connection_InfoMessage);
             }
         }
         /// <summary>
@@ -53,7 +53,7 @@ namespace nyaqt.SybaseAsePlugin
                 Log -= value;
             }
         }
-        private void Connnection_InfoMessage(object sender, AseInfoMessageEventArgs e)
+        private void Connection_InfoMessage(object sender, AseInfoMessageEventArgs e)
         {
             // With no subscribers the messages are dropped; each AseError in a message batch
             // becomes one log line.
