@@ -189,8 +189,6 @@ namespace nyaqt
         protected virtual void GetDatabaseTableRelations(List<DatabaseEntityInfo> list, string database, string tableNamespace, string table, bool outgoing)
         {
 
-            IDbCommand cmd = null;
-
             string cTableName;
             string cTableNamespace;
             string cRelTableName;
@@ -215,7 +213,7 @@ namespace nyaqt
                 cDatabase = "pktable_qualifier";
             }
 
-            cmd = _cn.CreateCommand();
+            var cmd = _cn.CreateCommand();
             // The parameter names come from the column names chosen above, so the same variable
             // picks both the filter side and the result columns.
             cmd.CommandText = $"use {database}  exec sp_fkeys @{cTableNamespace} = '{EscapeLiteral(tableNamespace)}', @{cTableName} = '{EscapeLiteral(table)}' ";
@@ -380,8 +378,7 @@ namespace nyaqt
             string sybasePath = Environment.GetEnvironmentVariable(_sybaseEnv);
             if (string.IsNullOrEmpty(sybasePath))
                 sybasePath = @"C:\SYBASE";
-            var ret = _iniPath.Replace("%SYBASE%", sybasePath);
-            return ret;
+            return _iniPath.Replace("%SYBASE%", sybasePath);
         }
 
         /// <summary>

@@ -325,8 +325,7 @@ where
         public List<DatabaseEntityInfo> GetDatabaseTableRelations(string database, string tableNamespace, string table)
         {
             List<DatabaseEntityInfo> ret = new List<DatabaseEntityInfo>();
-            IDbCommand cmd = null;
-            cmd = _cn.CreateCommand();
+            IDbCommand cmd = _cn.CreateCommand();
 
             cmd.CommandText = "use " + QuoteIdentifier(database) + string.Format(_constraints, EscapeLiteral(tableNamespace), EscapeLiteral(table));
 
@@ -555,17 +554,14 @@ join sys.columns rc on k.referenced_object_id = rc.object_id and k.referenced_co
             if (ex is SqlException)
             {
                 var sqlex = ex as SqlException;
-                int n;
                 foreach (SqlError serr in sqlex.Errors)
                 {
                     if (ret != "")
                         ret += "\r\n";
 
-                    n = serr.LineNumber;
-
                     // Server line numbers count from the submitted batch. lineoffset shifts them
                     // back to the editor, so an offset of 10 with error line 3 shows Line:13.
-                    ret += "Line:" + (lineoffset + n) + " Number:" + serr.Number + " State:" + serr.State;
+                    ret += "Line:" + (lineoffset + serr.LineNumber) + " Number:" + serr.Number + " State:" + serr.State;
 
                     if (!string.IsNullOrEmpty(serr.Procedure))
                         ret += " Procedure: " + serr.Procedure;

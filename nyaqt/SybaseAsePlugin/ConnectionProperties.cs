@@ -254,8 +254,7 @@ namespace nyaqt.SybaseAsePlugin
                     // line break; non-Ase exceptions give an empty string.
                     if (s != "" && !s.EndsWith("\n"))
                         s += "\r\n";
-                    int l = e.LineNum;
-                    s += "Line:" + (lineoffset + l) + " Number:" + e.MessageNumber + " State:" + e.State;
+                    s += "Line:" + (lineoffset + e.LineNum) + " Number:" + e.MessageNumber + " State:" + e.State;
                     if (!string.IsNullOrEmpty(e.ProcName))
                         s += " Procedure: " + e.ProcName;
                     s += " ; " + e.Message;
